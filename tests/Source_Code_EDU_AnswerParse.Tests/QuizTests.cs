@@ -9,7 +9,7 @@ using Xunit;
 public class QuizTests
 {
     // Starts the built program as a user does: input file and answers on standard input, in a fresh folder.
-    static (int exitCode, string output, string? xml) RunProgram(string? quizText, params string[] answers)
+    static (int exitCode, string output, string[] xml) RunProgram(string? quizText, params string[] answers)
     {
         string workDir = Directory.CreateTempSubdirectory("quiz").FullName;
         string quizPath = Path.Combine(workDir, "quiz.txt");
@@ -35,7 +35,8 @@ public class QuizTests
         Assert.True(process.WaitForExit(60000), "the program did not end");
         string outFolder = Path.Combine(workDir, @"C:\Log\outtext");
         string[] files = Directory.Exists(outFolder) ? Directory.GetFiles(outFolder, "File*.xml") : new string[0];
-        return (process.ExitCode, output, files.Length == 1 ? File.ReadAllText(files[0]).Replace("\r\n", "\n") : null);
+        Array.Sort(files);
+        return (process.ExitCode, output, Array.ConvertAll(files, file => File.ReadAllText(file).Replace("\r\n", "\n")));
     }
 
     [Fact]
@@ -47,12 +48,14 @@ public class QuizTests
             "a. 0", "b. 1", "dòng tiếp", "c. 2", "d. 3",
             "[<O A=`1` C=`3`>]",
             "Câu 2: Thủ đô?",
-            "A) Huế", "B) Hà Nội", "C) Vinh", "D) Hội An",
+            "A) Huế", "B) Hà Nội", "- c, Vinh", "-d) Hội An",
             "[<O A=`2` C=`5`>]");
-        var (exitCode, _, xml) = RunProgram(quiz, "{quiz}", "n");
+        var (exitCode, _, xmls) = RunProgram(quiz, "{quiz}", "y", "{quiz}", "n");
 
         Assert.Equal(0, exitCode);
-        Assert.NotNull(xml);
+        Assert.Equal(2, xmls.Length);
+        Assert.Equal(xmls[0], xmls[1]);
+        string xml = xmls[0];
         Assert.StartsWith("\uFEFF<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<quiz>\n<question type=\"category\">\n  <category>\n     <text>$course$/Chương 3</text>", xml);
         Assert.Contains("<text>Câu 1:</text>", xml);
         Assert.Contains(@"<![CDATA[  Tính \lim_{{n \to \infty}} 1/n </br> <img src=""https://lh3.googleusercontent.com/d/IMG1""> ]]>", xml);
@@ -61,6 +64,8 @@ public class QuizTests
         Assert.Contains("$course$/Chương 5</text>\n  </category>\n</question>\n<question type=\"multichoice\">\n  <name>\n     <text>Câu 2:</text>", xml);
         Assert.Contains("<answer fraction=\"0\">\n     <text><![CDATA[Huế]]>", xml);
         Assert.Contains("<answer fraction=\"100\">\n     <text><![CDATA[Hà Nội]]>", xml);
+        Assert.Contains("<![CDATA[Vinh]]>", xml);
+        Assert.Contains("<![CDATA[Hội An]]>", xml);
         Assert.Equal(2, xml.Split("fraction=\"100\"").Length - 1);
         Assert.EndsWith("</question>\n</quiz>\n", xml);
     }
@@ -72,16 +77,17 @@ public class QuizTests
             "Question 1: What is 2+2?", "Pick one.",
             "A. 3", "B. 4", "C. 5", "D. 6",
             "ANSWER: B",
-            "Question 2: Largest planet?",
+            "Largest planet?",
             "A. Earth", "B. Mars", "C. Venus", "D. Jupiter",
             "ANSWER: D");
-        var (exitCode, _, xml) = RunProgram(quiz, "{quiz}", "n");
+        var (exitCode, _, xmls) = RunProgram(quiz, "{quiz}", "n");
 
         Assert.Equal(0, exitCode);
-        Assert.NotNull(xml);
+        string xml = Assert.Single(xmls);
         Assert.DoesNotContain("category", xml);
         Assert.Contains("<text>Question 1:</text>", xml);
         Assert.Contains("<![CDATA[  What is 2+2? </br> Pick one. ]]>", xml);
+        Assert.Contains("<![CDATA[ Largest planet? ]]>", xml);
         Assert.Contains("<answer fraction=\"100\">\n     <text><![CDATA[4]]>", xml);
         Assert.Contains("<answer fraction=\"100\">\n     <text><![CDATA[Jupiter]]>", xml);
         Assert.Equal(2, xml.Split("fraction=\"100\"").Length - 1);
@@ -94,7 +100,7 @@ public class QuizTests
         var (exitCode, output, xml) = RunProgram(" \n<br> only\n\n", "", "y", "/no/such/file.txt", "y", "{quiz}", "n");
 
         Assert.Equal(0, exitCode);
-        Assert.Null(xml);
+        Assert.Empty(xml);
         int empty = output.IndexOf("Đường dẫn file không hợp lệ !");
         int missing = output.IndexOf("File không tồn tại.");
         int noData = output.IndexOf("File lỗi hoặc không có dữ liệu !.");

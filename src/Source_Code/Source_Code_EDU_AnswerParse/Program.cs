@@ -115,6 +115,11 @@ class Program
                             }
                         }
                         outputQuiz.AppendLine(END_QUIZ_TAG);
+                        // Không ghi đè file đã tạo trước đó
+                        for (int i = 1; File.Exists(pathFileOfPut); i++)
+                        {
+                            pathFileOfPut = Path.Combine(pathFolderOut, $"File{DateTime.Now.ToOrIdOrExpID()}_{i}.xml");
+                        }
                         File.WriteAllText(pathFileOfPut, outputQuiz.ToString(), Encoding.UTF8);
                         outputQuiz = null;
                         Console.WriteLine(@"File trong Thư mục đã được tạo.'" + pathFileOfPut + "' ");

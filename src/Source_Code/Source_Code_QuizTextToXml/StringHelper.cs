@@ -29,7 +29,7 @@ namespace ConsoleApp
         }
         public static void AddAnswer(string line, List<string> _ansList)
         {
-            string answerText = line.Substring(2).Trim();
+            string answerText = AnswerMarkerRegex().Replace(line, "").Trim();
             if (!string.IsNullOrWhiteSpace(answerText) && answerText.Trim().Length > 0)
             {
                 _ansList.Add(answerText);
@@ -81,7 +81,7 @@ namespace ConsoleApp
         {
             string? cquestion = question.Count() > 1 ? string.Join(" </br> ", question) : string.Join(" ", question);
             string rightQuestion = "";
-            string leftQuestion = "";
+            string leftQuestion = cquestion;
             if (cquestion.IndexOf(":") > 0)
             {
                 rightQuestion = cquestion.Substring(0, cquestion.IndexOf(":") + 1);
@@ -253,5 +253,9 @@ namespace ConsoleApp
 
         [GeneratedRegex(@"<(?=[^\s])")]
         private static partial Regex MyRegex2();
+
+        // Dấu đáp án: a. A) c, -d. -d) - c, - c
+        [GeneratedRegex(@"^(- ?)?.[.,)]?")]
+        private static partial Regex AnswerMarkerRegex();
     }
 }
