@@ -80,25 +80,25 @@ namespace ConsoleApp
         public static void AddQuestion(StringBuilder output, List<string> question, string? line)
         {
             string? cquestion = question.Count() > 1 ? string.Join(" </br> ", question) : string.Join(" ", question);
-            string rightQuestion = "";
-            string leftQuestion = cquestion;
+            string questionName = "";
+            string questionText = cquestion;
             if (cquestion.IndexOf(":") > 0)
             {
-                rightQuestion = cquestion.Substring(0, cquestion.IndexOf(":") + 1);
-                leftQuestion = cquestion.Substring(cquestion.IndexOf(":") + 1);
+                questionName = cquestion.Substring(0, cquestion.IndexOf(":") + 1);
+                questionText = cquestion.Substring(cquestion.IndexOf(":") + 1);
             }
             else
             {
                 if (cquestion.IndexOf(".") > 0)
                 {
-                    rightQuestion = cquestion.Substring(0, cquestion.IndexOf(".") + 1);
-                    leftQuestion = cquestion.Substring(cquestion.IndexOf(".") + 1);
+                    questionName = cquestion.Substring(0, cquestion.IndexOf(".") + 1);
+                    questionText = cquestion.Substring(cquestion.IndexOf(".") + 1);
                 }
             }
-            ToCacategory(output, line);
-            ToMultichoice(output, rightQuestion, leftQuestion.ReplaceDriveLink());
+            ToCategory(output, line);
+            ToMultichoice(output, questionName, questionText.ReplaceDriveLink());
         }
-        private static void ToCacategory(StringBuilder output, string? line)
+        private static void ToCategory(StringBuilder output, string? line)
         {
             if (line != null)
             {
@@ -110,14 +110,14 @@ namespace ConsoleApp
                 output.AppendLine("</question>");
             }
         }
-        private static void ToMultichoice(StringBuilder output, string num, string name)
+        private static void ToMultichoice(StringBuilder output, string name, string text)
         {
             output.AppendLine("<question type=\"multichoice\">");
             output.AppendLine("  <name>");
-            output.AppendLine($"     <text>{num.Replace("[<br>]", "")}</text>");
+            output.AppendLine($"     <text>{name.Replace("[<br>]", "")}</text>");
             output.AppendLine("  </name>");
             output.AppendLine("  <questiontext format=\"html\">");
-            output.AppendLine($"    <text><![CDATA[ {name} ]]></text> ");
+            output.AppendLine($"    <text><![CDATA[ {text} ]]></text> ");
             output.AppendLine("  </questiontext>");
             output.AppendLine("  <generalfeedback format = \"html\">");
             output.AppendLine("    <text>Câu hỏi này bản quyền thuộc Example Institute.</text> ");
