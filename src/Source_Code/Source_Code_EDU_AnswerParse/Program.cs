@@ -19,11 +19,11 @@ class Program
 
         Console.OutputEncoding = Encoding.UTF8;
         char currentAnswerChar = '\0';
-        bool isCGen = true;
+        bool isReadingQuestion = true;
         bool isAnswer = false;
         string pathFileInput = string.Empty;
         string pathFolderOut = @"C:\Log\outtext";
-        string pathFileOfPut = Path.Combine(pathFolderOut, $"File{DateTime.Now.ToOrIdOrExpID()}.xml");
+        string pathFileOutput = Path.Combine(pathFolderOut, $"File{DateTime.Now.ToOrIdOrExpID()}.xml");
         Console.WriteLine("FILE ĐẦU RA :" + pathFolderOut);
         while (true)
         {
@@ -51,12 +51,12 @@ class Program
                                 // add text to case 1
                                 AddQuestion(outputQuiz, currentQuestion, line);
                                 // add anwsers
-                                string isValueA = GetValueA(line);
-                                int isFrac = isValueA == "1" ? 100 : 0;
-                                CaseNotAnswer(outputQuiz, isFrac, isValueA, currentAnswersA, currentAnswersB, currentAnswersC, currentAnswersD);
+                                string valueA = GetValueA(line);
+                                int fractionA = valueA == "1" ? 100 : 0;
+                                CaseNotAnswer(outputQuiz, fractionA, valueA, currentAnswersA, currentAnswersB, currentAnswersC, currentAnswersD);
                                 // reset ans
                                 ResetLine(currentQuestion, currentAnswersA, currentAnswersB, currentAnswersC, currentAnswersD);
-                                isCGen = true;
+                                isReadingQuestion = true;
                                 currentAnswerChar = '\0';
                                 currentAnsInList = null;
                             }
@@ -67,10 +67,10 @@ class Program
                                 AddQuestion(outputQuiz, currentQuestion, null);
                                 // add anwsers 
                                 string correctAnswer = line.Substring("ANSWER:".Length).Trim();
-                                int isFracA = correctAnswer == "A" ? 100 : 0;
-                                CaseWithAnswer(outputQuiz, isFracA, correctAnswer, currentAnswersA, currentAnswersB, currentAnswersC, currentAnswersD);
+                                int fractionA = correctAnswer == "A" ? 100 : 0;
+                                CaseWithAnswer(outputQuiz, fractionA, correctAnswer, currentAnswersA, currentAnswersB, currentAnswersC, currentAnswersD);
                                 ResetLine(currentQuestion, currentAnswersA, currentAnswersB, currentAnswersC, currentAnswersD);
-                                isCGen = true;
+                                isReadingQuestion = true;
                                 currentAnswerChar = '\0';
                                 currentAnsInList = null;
                             }
@@ -79,7 +79,7 @@ class Program
                             {
                                 currentAnswerChar = 'A';
                                 currentAnsInList = currentAnswersA;
-                                isCGen = false;
+                                isReadingQuestion = false;
                                 AddAnswer(line, currentAnswersA);
                             }
                             else if (IsAnswerStart(line, 'b'))
@@ -102,13 +102,13 @@ class Program
                             }
                             else
                             {
-                                if (isCGen && !string.IsNullOrWhiteSpace(line))
+                                if (isReadingQuestion && !string.IsNullOrWhiteSpace(line))
                                 {
                                     // Thêm từng phần của câu hỏi
                                     currentQuestion.Add(line.Trim());
                                 }
                                 if (currentAnsInList != null && !string.IsNullOrWhiteSpace(line)
-                                    && !line.StartsWith("ANSWER:") && isCGen == false)
+                                    && !line.StartsWith("ANSWER:") && isReadingQuestion == false)
                                 {
                                     currentAnsInList.Add(line.Trim());
                                 }
@@ -116,13 +116,13 @@ class Program
                         }
                         outputQuiz.AppendLine(END_QUIZ_TAG);
                         // Không ghi đè file đã tạo trước đó
-                        for (int i = 1; File.Exists(pathFileOfPut); i++)
+                        for (int i = 1; File.Exists(pathFileOutput); i++)
                         {
-                            pathFileOfPut = Path.Combine(pathFolderOut, $"File{DateTime.Now.ToOrIdOrExpID()}_{i}.xml");
+                            pathFileOutput = Path.Combine(pathFolderOut, $"File{DateTime.Now.ToOrIdOrExpID()}_{i}.xml");
                         }
-                        File.WriteAllText(pathFileOfPut, outputQuiz.ToString(), Encoding.UTF8);
+                        File.WriteAllText(pathFileOutput, outputQuiz.ToString(), Encoding.UTF8);
                         outputQuiz = null;
-                        Console.WriteLine(@"File trong Thư mục đã được tạo.'" + pathFileOfPut + "' ");
+                        Console.WriteLine(@"File trong Thư mục đã được tạo.'" + pathFileOutput + "' ");
                         Console.WriteLine("################################");
                     }
                     else

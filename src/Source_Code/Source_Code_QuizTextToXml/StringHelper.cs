@@ -154,43 +154,43 @@ namespace ConsoleApp
                 Console.WriteLine(@"Thư mục '" + path + "' đã được tạo.");
             }
         }
-        public static void CaseNotAnswer(StringBuilder output, int isAnswer, string valueA, List<string> answersA, List<string> answersB
+        public static void CaseNotAnswer(StringBuilder output, int fraction, string valueA, List<string> answersA, List<string> answersB
                                 , List<string> answersC, List<string> answersD)
         {
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersA).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
-            isAnswer = valueA == "2" ? 100 : 0;
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            fraction = valueA == "2" ? 100 : 0;
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersB).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
-            isAnswer = valueA == "3" ? 100 : 0;
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            fraction = valueA == "3" ? 100 : 0;
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersC).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
-            isAnswer = valueA == "4" ? 100 : 0;
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            fraction = valueA == "4" ? 100 : 0;
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersD).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
             output.AppendLine("</question>");
         }
-        public static void CaseWithAnswer(StringBuilder output, int isAnswer, string? correctAnswer
+        public static void CaseWithAnswer(StringBuilder output, int fraction, string? correctAnswer
             , List<string> answersA, List<string> answersB
             , List<string> answersC, List<string> answersD)
         {
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersA).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
-            isAnswer = correctAnswer == "B" ? 100 : 0;
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            fraction = correctAnswer == "B" ? 100 : 0;
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersB).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
-            isAnswer = correctAnswer == "C" ? 100 : 0;
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            fraction = correctAnswer == "C" ? 100 : 0;
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersC).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
-            isAnswer = correctAnswer == "D" ? 100 : 0;
-            output.AppendLine($"   <answer fraction=\"{isAnswer}\">");
+            fraction = correctAnswer == "D" ? 100 : 0;
+            output.AppendLine($"   <answer fraction=\"{fraction}\">");
             output.AppendLine($"     <text><![CDATA[{string.Join(" <br> ", answersD).ReplaceDriveLink()}]]></text>");
             output.AppendLine($"    </answer>");
             output.AppendLine("</question>");
