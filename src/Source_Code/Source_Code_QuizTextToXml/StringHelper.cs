@@ -127,9 +127,9 @@ namespace ConsoleApp
         static string FixReplaceQs(string input)
         {
             // Sửa lỗi tìm kiếm >
-            input = MyRegex1().Replace(input, " >");
+            input = GreaterThanAfterTextRegex().Replace(input, " >");
             // Sửa lỗi tìm kiếm <
-            input = MyRegex2().Replace(input, "< ");
+            input = LessThanBeforeTextRegex().Replace(input, "< ");
             return input;
         }
         public static void ResetLine(List<string> question, List<string> answersA, List<string> answersB
@@ -249,10 +249,10 @@ namespace ConsoleApp
         }
 
         [GeneratedRegex(@"(?<=[^\s])>")]
-        private static partial Regex MyRegex1();
+        private static partial Regex GreaterThanAfterTextRegex();
 
         [GeneratedRegex(@"<(?=[^\s])")]
-        private static partial Regex MyRegex2();
+        private static partial Regex LessThanBeforeTextRegex();
 
         // Dấu đáp án: a. A) c, -d. -d) - c, - c
         [GeneratedRegex(@"^(- ?)?.[.,)]?")]
