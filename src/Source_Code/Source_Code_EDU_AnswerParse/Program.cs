@@ -20,7 +20,6 @@ class Program
         Console.OutputEncoding = Encoding.UTF8;
         char currentAnswerChar = '\0';
         bool isReadingQuestion = true;
-        bool isAnswer = false;
         string pathFileInput = string.Empty;
         string pathFolderOut = @"C:\Log\outtext";
         string pathFileOutput = Path.Combine(pathFolderOut, $"File{DateTime.Now.ToOrIdOrExpID()}.xml");

@@ -14,7 +14,7 @@ namespace ConsoleApp
         public static string END_QUIZ_TAG = "</quiz>";
         public static long ToOrIdOrExpID(this DateTime d, bool ispub = false)
         {
-            return ispub == true ? string.Format($"1{d:yyMMddHHmm}").ToLong() : string.Format($"{d:yyMMddHHmm}").ToLong();
+            return ispub == true ? $"1{d:yyMMddHHmm}".ToLong() : $"{d:yyMMddHHmm}".ToLong();
         }
         public static long ToLong(this string s)
         {
